@@ -1,0 +1,20 @@
+// Stand-in for the MIDAS data-provider type library's COM interface IAppServer, which the
+// client program brings and which no registry serves. Only the members that KNmRDNCC
+// implements, with its signatures.
+
+namespace Midas
+{
+    /// <summary>
+    /// The data-provider calls that a MIDAS client makes on its application server.
+    /// </summary>
+    public interface IAppServer
+    {
+        object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData);
+        object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData);
+        object AS_DataRequest(string ProviderName, object Data);
+        object AS_GetProviderNames();
+        object AS_GetParams(string ProviderName, ref object OwnerData);
+        object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData);
+        void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData);
+    }
+}
