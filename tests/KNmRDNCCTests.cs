@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
-using KNmRDNCCBD;
 using Xunit;
 
 namespace KNmRDNCCBD.Tests
