@@ -12,7 +12,7 @@ namespace AppServer
             int port = args.Length > 0 ? int.Parse(args[0]) : 8523;
             string service = args.Length > 1 ? args[1] : "KNmRDNCCWCF";
             ServiceHost host = AppServerService.Open(port, service);
-            Console.WriteLine("Serving net.tcp://localhost:" + port + "/" + service);
+            Console.WriteLine("Serving " + host.Description.Endpoints[0].Address);
             while (Console.ReadLine() != null)
             {
             }
