@@ -51,20 +51,22 @@ namespace KNmRDNCCBD
 
         /// <summary>
         /// Stores both values so a later reconnect can build the same channel again. Any earlier
-        /// channel is replaced without being closed.
+        /// channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA    = valueA;
             g_valueB    = valueB;
-
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com         =  new ServiceWrapper<KNmRDNCCBD.ServiceReference.IKNmRDNCCWCF>(valueA, valueB).Channel; 
         }
 
 
         /// <summary>
-        /// Connection loss or timeout triggers one reconnect and one retry. An exception thrown by
-        /// the retry leaves this method unhandled, so it is not wrapped as a COM error.
+        /// Connection loss triggers one reconnect and one retry. An exception thrown by the retry
+        /// leaves this method unhandled, so it is not wrapped as a COM error. A timeout is not
+        /// retried, since the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -93,12 +95,7 @@ namespace KNmRDNCCBD
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object mms = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (mms == null)
-                    return System.DBNull.Value;
-                else
-                    return mms;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -569,8 +566,8 @@ namespace KNmRDNCCBD
 
         /// <summary>
         /// EjecutarSQL is the only method outside the AS_ family that reconnects and retries on
-        /// both connection loss and timeout. The retry runs the statement a second time, and if the
-        /// first attempt reached the server it may already have been applied.
+        /// connection loss. A timeout is not retried, since the server may already have run the
+        /// statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -595,13 +592,9 @@ namespace KNmRDNCCBD
                  pDataOUT = xDataOUT;
                  return intError;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                pData = (object[])pDataIN;
-                int intError = com.EjecutarSQL(pData, out xDataOUT, out pStError);
-                pDataOUT = xDataOUT;
-                return intError;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

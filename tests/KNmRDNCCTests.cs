@@ -194,16 +194,40 @@ namespace KNmRDNCCBD.Tests
         [Fact]
         public void LostConnection_RetryingMemberReplaysLogin_OtherRaisesSessionExpired()
         {
-            object data;
-            string error;
+            int errorCount, recsOut;
+            object data, owner = "", parameters = "";
             Login("ana");
+            client.AS_ApplyUpdates("Lost", new byte[] { 1 }, 0, out errorCount, ref owner);
             host.Close();
             host = AppServerService.Open(port, Service);
-            Assert.Equal(0, client.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
-            Assert.Equal("ana", ((object[])data)[0]);
+            Assert.Contains("ProgramLogin \"ana\"",
+                Served(() => Assert.Equal(new byte[] { 1 }, client.AS_GetRecords("Lost", -1, out recsOut, 0, "", ref parameters, ref owner))));
             host.Close();
             COMException ex = Assert.Throws<COMException>(() => client.Generic(new object[] { "x" }, out data));
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+        }
+
+        [Fact]
+        public void TimedOutWrite_IsNotSentAgain()
+        {
+            int errorCount;
+            object data, owner = "";
+            string error;
+            Action[] writes =
+            {
+                () => client.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error),
+                () => client.AS_ApplyUpdates("Lost", new byte[] { 1 }, 0, out errorCount, ref owner)
+            };
+            foreach (Action write in writes)
+            {
+                Login("ana");
+                host.Close();
+                host = AppServerService.Open(port, Service);
+                // Under Mono the lost session times out; the server may already have run a timed-out write.
+                Assert.Equal("", Served(() => Assert.Contains("El tiempo de inactividad ha sido superado",
+                    Assert.Throws<COMException>(write).Message)));
+                client.Set_Appserver("localhost:" + port, Service);
+            }
         }
 
         [Fact]
