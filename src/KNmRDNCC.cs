@@ -28,7 +28,7 @@ namespace KNmRDNCCBD
         /// reconnect; g_data_out and g_Txterror only receive that replay's results.
         /// </summary>
         private object g_data_in, g_data_out;
-        private string g_Txterror, g_valueA, g_valueB;
+        private string g_Txterror, g_server, g_service;
 
         public KNmRDNCC()
         {
@@ -42,7 +42,7 @@ namespace KNmRDNCCBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -53,13 +53,13 @@ namespace KNmRDNCCBD
         /// Stores both values so a later reconnect can build the same channel again. Any earlier
         /// channel is aborted before it is replaced.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA    = valueA;
-            g_valueB    = valueB;
+            g_server    = server;
+            g_service   = service;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com         =  new ServiceWrapper<KNmRDNCCBD.ServiceReference.IKNmRDNCCWCF>(valueA, valueB).Channel; 
+            com         =  new ServiceWrapper<ServiceReference.IKNmRDNCCWCF>(server, service).Channel; 
         }
 
 
