@@ -21,7 +21,7 @@ namespace KNmRDNCCBD
         /// Appended to the exception type name when a timeout or lost connection is reported
         /// without a retry, so the client sees a session-expired text instead of the WCF message.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string SessionExpiredMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private ServiceReference.IKNmRDNCCWCF com;
         /// <summary>
         /// g_data_in holds the last login payload so InicializaServer can replay it after a
@@ -72,13 +72,13 @@ namespace KNmRDNCCBD
         {
             try
             {
-                object mms = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so COM callers receive an empty variant
                 // rather than a null reference.
-                if (mms == null)
+                if (result == null)
                     return System.DBNull.Value;
                 else
-                    return mms;
+                    return result;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -87,15 +87,15 @@ namespace KNmRDNCCBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                object mms = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (mms == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                     return System.DBNull.Value;
                 else
-                    return mms;
+                    return result;
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -199,7 +199,7 @@ namespace KNmRDNCCBD
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
 
             catch (Exception ex)
@@ -229,7 +229,7 @@ namespace KNmRDNCCBD
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
 
             catch (Exception ex)
@@ -259,7 +259,7 @@ namespace KNmRDNCCBD
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
 
             catch (Exception ex)
@@ -290,7 +290,7 @@ namespace KNmRDNCCBD
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
 
             catch (Exception ex)
@@ -321,7 +321,7 @@ namespace KNmRDNCCBD
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
 
             catch (Exception ex)
@@ -408,12 +408,12 @@ namespace KNmRDNCCBD
 
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + SessionExpiredMessage);
             }
 
             catch (Exception ex)
@@ -436,12 +436,12 @@ namespace KNmRDNCCBD
 
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
 
         
@@ -464,12 +464,12 @@ namespace KNmRDNCCBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -493,12 +493,12 @@ namespace KNmRDNCCBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -521,12 +521,12 @@ namespace KNmRDNCCBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -550,12 +550,12 @@ namespace KNmRDNCCBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -594,7 +594,7 @@ namespace KNmRDNCCBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
@@ -619,12 +619,12 @@ namespace KNmRDNCCBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
 
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + SessionExpiredMessage);
             }
             catch (Exception ex)
             {
