@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Microsoft.Win32;
 using System.ServiceModel;
 using KactusDiscovery;
 
@@ -117,7 +116,7 @@ namespace KNmRDNCCBD
                 Params =  "";
 
             object[] wParams;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 wParams = (object[])Params;
             else
             {
@@ -482,9 +481,8 @@ namespace KNmRDNCCBD
         {
             try
             {
-                object[] Array      = (object[])pArrPrograma;
                 object[] xDataOUT;
-                com.BuscarPathProgramaArreglo(Array, pStParams, pStTipUsua, pStCodUsua, out xDataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out xDataOUT);
                 pDataOUT            = xDataOUT;
             }
             catch (System.ServiceModel.FaultException ex)
